@@ -1,0 +1,247 @@
+using System;
+using System.IO;
+using System.Runtime.ExceptionServices;
+using MIMEEngineIF;
+
+namespace CalviNix
+{
+    //************************************************
+    partial class MBOXAssetFolder: AssetFolderBase
+    {
+        /// <summary>
+        /// Path to the mbox data file; subclasses may point it at a file inside the folder rather
+        /// than at the folder itself.
+        /// </summary>
+        protected string                        _mboxFilePath;
+        protected unsafe std.NativeFileStream*  _mboxFileStreamP;
+        protected Boolean                       _mboxFileOpened;
+
+        //============================================================
+        public MBOXAssetFolder(string folderDiskPath, string folderNameOverride, IAssetStore ownerStore, AssetFolderBase parentFolder):
+            base(-1, folderNameOverride, folderDiskPath, ownerStore, parentFolder)
+        {
+            // mustDispose is set to true on every normal path, so base.Dispose runs only if an
+            // exception escapes; this releases the tree link the base constructor added.
+            Boolean mustDispose = false;
+            try
+            {
+                _mboxFileOpened = false;
+                _mboxFilePath   = folderDiskPath;
+                // A missing file still produces a folder, but it stays of the assets type instead
+                // of the email type.
+                if ( !System.IO.File.Exists(folderDiskPath) )
+                {
+                    mustDispose = true;
+                    return;
+                }
+
+                _folderType     = AssetFolderType.kAssetFolderTypeEmail;
+                mustDispose     = true;
+            }
+            finally
+            {
+                if ( !mustDispose )
+                    base.Dispose(true);
+            }
+        }
+
+        //============================================================
+        public override long QueryTotalAssetUnits()
+        {
+            // Progress for an mbox is measured in bytes of the file, not in messages; a missing
+            // file gives 0.
+            long size = 0;
+            if ( System.IO.File.Exists(_mboxFilePath) )
+                size = new FileInfo(_mboxFilePath).Length;
+            return size;
+        }
+
+        //============================================================
+        // force any parsing/enumeration during Store open so that Folders are populated with asset count
+        //C4
+        public override void PrepareContent()
+        {
+        }
+
+
+        //======================================
+        //C4: dtor... note: exceptions NEVER propogate out of finalize!!!
+        //======================================
+        [HandleProcessCorruptedStateExceptions]
+        protected override void Dispose(Boolean finalizing)
+        {
+            if ( finalizing )
+            {
+                try
+                {
+                    Dispose1();
+                }
+                finally
+                {
+                    base.Dispose(finalizing); // call the base dtor w/ override
+                }
+            }
+            else
+            {
+                base.Dispose(finalizing);
+            }
+        }
+    }
+
+    //************************************************  
+    class AppleMailArchiveAssetFolder: MBOXAssetFolder
+    {
+        //============================================================
+        public AppleMailArchiveAssetFolder(string folderDiskPath, string folderNameOverride, IAssetStore ownerStore, AssetFolderBase parentFolder):
+            base(folderDiskPath, folderNameOverride, ownerStore, parentFolder)
+        {
+            Boolean mustDispose = false;
+            try
+            {
+                // An Apple Mail ".mbox" entry is a directory, and the messages are kept in a file
+                // called "mbox" inside it.
+                string mboxFilePath = folderDiskPath + @"\" + "mbox";
+                _mboxFilePath       = mboxFilePath;
+                if ( !System.IO.File.Exists(mboxFilePath) )
+                {
+                    mustDispose = true;
+                    return;
+                }
+
+                _folderType     = AssetFolderType.kAssetFolderTypeEmail;
+                mustDispose     = true;
+            }
+            finally
+            {
+                if ( !mustDispose )
+                    base.Dispose(true);
+            }
+        }
+    }
+
+    //*********************************************************
+    partial class PSTMAPIAssetFolder: AssetFolderBase
+    {
+        protected unsafe IMAPIFolder*   _mapiFolderP;
+        protected unsafe IMAPISession*  _mapiSessionP;
+
+        //============================================================
+        public unsafe PSTMAPIAssetFolder(
+            IMAPISession* mapiSession,
+            IMAPIFolder*  mapiFolder,
+            string              folderName,
+            AssetFolderType  folderType,
+            IAssetStore         ownerStore,
+            AssetFolderBase parentFolder):
+            base(0, folderName, null, ownerStore, parentFolder)
+        {
+            {
+                // Same guard as in MBOXAssetFolder: the base folder is disposed only if the
+                // constructor throws.
+                Boolean mustDispose = false;
+                try
+                {
+                    _folderType     = folderType;
+                    // The MAPI pointers are stored as given; this class does not take a reference
+                    // on them.
+                    _mapiFolderP    = mapiFolder;
+                    _mapiSessionP   = mapiSession;
+                    mustDispose     = true;
+                }
+                finally
+                {
+                    if ( !mustDispose )
+                        base.Dispose(true);
+                }
+            }
+        }
+
+        //============================================================
+        public override long QueryTotalAssetUnits()
+        {
+            return _contentCount;
+        }
+
+        //============================================================
+        public override IAssetQueryResult QueryAsset()
+        {
+            return null;
+        }
+
+        //============================================================
+        public override void ResetQuery()
+        {
+        }
+
+        //============================================================
+        // force any parsing/enumeration during Store open so that Folders are populated with asset count
+        public override void PrepareContent()
+        {
+        }
+
+        //======================================
+        //C4: dtor... note: exceptions NEVER propogate out of finalize!!!
+        //======================================
+        [HandleProcessCorruptedStateExceptions]
+        protected override void Dispose(Boolean finalizing)
+        {
+            if ( finalizing )
+            {
+                try
+                {
+                    Dispose1();
+                }
+                finally
+                {
+                    base.Dispose(finalizing); // call the base dtor w/ override
+                }
+            }
+            else
+            {
+                base.Dispose(finalizing);
+            }
+        }
+    }
+
+    //*********************************************************
+    class PSTMAPIAssetFolderMutable: PSTMAPIAssetFolder
+    {
+        //============================================================
+        public unsafe PSTMAPIAssetFolderMutable(
+            IMAPISession* mapiSession,
+            IMAPIFolder* mapiFolder,
+            string folderName,
+            AssetFolderType folderType,
+            IAssetStore ownerStore,
+            AssetFolderBase parentFolder):
+            base(mapiSession, mapiFolder, folderName, folderType, ownerStore, parentFolder)
+            {}
+
+
+        //C4:dtor
+        private void Dispose1()
+        { }
+
+        //======================================
+        //C4: dtor... note: exceptions NEVER propogate out of finalize!!!
+        //======================================
+        [HandleProcessCorruptedStateExceptions]
+        protected override void Dispose(Boolean finalizing)
+        {
+            if ( finalizing )
+            {
+                try
+                {
+                }
+                finally
+                {
+                    base.Dispose(finalizing); // call the base dtor w/ override
+                }
+            }
+            else
+            {
+                base.Dispose(finalizing);
+            }
+        }
+    }
+}
