@@ -71,6 +71,11 @@ namespace CalviNix
         protected System.Collections.Generic.IEnumerator<String> _emlxEnumerator;
 
         //============================================================
+        public AppleMailAssetFolderV1(Int32 contentCount, String folderName, String folderDiskPath, IAssetStore ownerStore, AssetFolderBase parentFolder):
+            base(contentCount, folderName, folderDiskPath, ownerStore, parentFolder)
+            {}
+
+        //============================================================
         protected void PenetrateToMessageFolder(string rootFolderDiskPath, List<String> retPaths)
         {
             if ( System.IO.Path.GetFileName(rootFolderDiskPath).Equals("Messages", StringComparison.InvariantCultureIgnoreCase) )
@@ -216,6 +221,11 @@ namespace CalviNix
     //*****************************************************
     partial class AppleMailAssetFolderV2 : AppleMailAssetFolderV1
     {
+        //============================================================
+        public AppleMailAssetFolderV2(Int32 contentCount, String folderName, String folderDiskPath, IAssetStore ownerStore, AssetFolderBase parentFolder):
+            base(contentCount, folderName, folderDiskPath, ownerStore, parentFolder)
+            {}
+
         //C4:dtor
         private void Dispose1()
         {

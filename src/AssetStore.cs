@@ -119,7 +119,7 @@ namespace CalviNix
                         dirFolder.PrepareContent();
 
                         // presumed to be archived small mailbox if there is an unarchived folder of the same name .. pass that down
-                        encounteredFolderDiskPath = Path.GetDirectoryName(subDir) + @"\" + Path.GetFileNameWithoutExtension(subDir);
+                        encounteredFolderDiskPath = Path.GetDirectoryName(subDir) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(subDir);
                         if ( Directory.Exists(encounteredFolderDiskPath) )
                             PopulateMailFolders(encounteredFolderDiskPath, dirFolder, progressPresente, cancelable);
                     }

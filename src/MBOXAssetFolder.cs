@@ -57,6 +57,53 @@ namespace CalviNix
         }
 
         //============================================================
+        // Note: returns null when no more are found; each message runs from its "From " line up to
+        // the next line that starts with "From ", and its size is its length in bytes.
+        public override unsafe IAssetQueryResult QueryAsset()
+        {
+            if ( !_mboxFileOpened )
+            {
+                if ( !System.IO.File.Exists(_mboxFilePath) )
+                    return null;
+                _mboxFileStreamP    = std.NativeFileStream.Open(_mboxFilePath);
+                _mboxFileOpened     = true;
+            }
+
+            MemoryStream message = new MemoryStream();
+            long    lineStart   = _mboxFileStreamP->Position;
+            byte[]  line;
+            while ( (line = _mboxFileStreamP->ReadLine()) != null )
+            {
+                if ( message.Length > 0 && line.AsSpan().StartsWith("From "u8) )
+                {
+                    _mboxFileStreamP->Seek(lineStart); // the next message starts here
+                    break;
+                }
+                message.Write(line);
+                lineStart = _mboxFileStreamP->Position;
+            }
+
+            if ( message.Length == 0 )
+                return null;
+            return new AssetQueryResult(new MBOXEmailAsset(message.ToArray()), message.Length);
+        }
+
+        //============================================================
+        public override void ResetQuery()
+        {
+            Dispose1(); // the next QueryAsset opens the file again
+        }
+
+        //C4:dtor
+        private unsafe void Dispose1()
+        {
+            if ( _mboxFileOpened )
+                std.NativeFileStream.Close(_mboxFileStreamP);
+            _mboxFileStreamP    = null;
+            _mboxFileOpened     = false;
+        }
+
+        //============================================================
         // force any parsing/enumeration during Store open so that Folders are populated with asset count
         //C4
         public override void PrepareContent()
@@ -100,7 +147,7 @@ namespace CalviNix
             {
                 // An Apple Mail ".mbox" entry is a directory, and the messages are kept in a file
                 // called "mbox" inside it.
-                string mboxFilePath = folderDiskPath + @"\" + "mbox";
+                string mboxFilePath = folderDiskPath + Path.DirectorySeparatorChar + "mbox";
                 _mboxFilePath       = mboxFilePath;
                 if ( !System.IO.File.Exists(mboxFilePath) )
                 {
@@ -154,6 +201,14 @@ namespace CalviNix
                         base.Dispose(true);
                 }
             }
+        }
+
+        //C4:dtor
+        private unsafe void Dispose1()
+        {
+            // dropped without a release: this class took no reference on them
+            _mapiFolderP    = null;
+            _mapiSessionP   = null;
         }
 
         //============================================================

@@ -12,10 +12,18 @@ namespace CalviNix
         /// </summary>
         protected unsafe CkEmail * _emailP;
 
+        //C4:ctor
+        // the message's bytes as read, its "From " line included
+        public unsafe MBOXEmailAsset(byte[] messageBytes)
+        {
+            _emailP = CkEmail.Create(messageBytes);
+        }
+
         //========================================
         public override unsafe Boolean ConvertToMBOX(std.NativeStreamBuffer * mboxStream)
         {
             Boolean rs = true;
+            mboxStream->Write(_emailP->Mime);
             return rs;
         }
 
@@ -23,7 +31,21 @@ namespace CalviNix
         public override unsafe Boolean ConvertToEML(std.NativeStreamBuffer *emlStream)
         {
             Boolean rs = false;
+            // the message without its "From " line
+            ReadOnlySpan<byte> mime = _emailP->Mime;
+            if ( mime.StartsWith("From "u8) )
+                mime = mime.Slice(mime.IndexOf((byte)'\n') + 1);
+            emlStream->Write(mime);
+            rs = true;
             return rs;
+        }
+
+        //C4:dtor
+        private unsafe void DisposeEml()
+        {
+            if ( _emailP != null )
+                CkEmail.Free(_emailP);
+            _emailP = null;
         }
 
         //C4:dtor
