@@ -160,6 +160,7 @@ namespace CalviNix
         //============================================================
         public override void ResetQuery()
         {
+            _emlxEnumerator?.Dispose(); // closes the directory search of a partly read folder
             _messageFolderEnumerator    = null;
             _emlxEnumerator             = null;
         }
@@ -176,10 +177,9 @@ namespace CalviNix
             PenetrateToMessageFolder(_folderDiskPath, retPaths);
 
             // count eml assets for each message folder
+            _contentCount = 0;
             foreach (string msgFolder in _messageFolderPaths)
             {
-                // The count adds to _contentCount without resetting it, so calling PrepareContent
-                // twice counts every message twice.
                 string[] emlFiles = Directory.GetFiles(msgFolder, "*.emlx", SearchOption.TopDirectoryOnly);
                 for (int fileIndex = 0; fileIndex < emlFiles.Length; fileIndex++)
                 {
@@ -205,6 +205,7 @@ namespace CalviNix
             {
                 try
                 {
+                    ResetQuery();
                 }
                 finally
                 {

@@ -129,9 +129,10 @@ namespace CalviNix
                     }
                     else
                     {
-                        // The new folder adds itself to parentFolderArg from its constructor, so
-                        // the local variable is not needed.
+                        // The new folder adds itself to parentFolderArg from its constructor; mailboxes
+                        // deeper down go under it.
                         AppleMailArchiveAssetFolder assetFolderStore = new AppleMailArchiveAssetFolder(subDir, null, this, parentFolderArg);
+                        PopulateMailFolders(subDir, assetFolderStore, progressPresente, cancelable);
                     }
                 }
             }

@@ -9,7 +9,8 @@ namespace CalviNix.Tests
 {
     public class AppleMailArchiveStoreTests
     {
-        // Inbox.mbox and Work.mbox hold an mbox file, Empty.mbox none; Work holds Work.mbox's nested mailbox.
+        // Inbox.mbox and Work.mbox hold an mbox file, Empty.mbox none; Work holds Work.mbox's nested mailbox,
+        // the ordinary folder Plain holds one deeper down.
         static String NewArchive()
         {
             String dir = TestFiles.NewDirectory();
@@ -17,7 +18,7 @@ namespace CalviNix.Tests
             TestFiles.Write(dir, "Work.mbox/mbox", "From a@b Mon Jan  1 10:00:00 2024\n\nwork\n");
             TestFiles.Write(dir, "Work/Projects.mbox/mbox", "From a@b Mon Jan  1 10:00:00 2024\n\nproj\n");
             Directory.CreateDirectory(Path.Combine(dir, "Empty.mbox"));
-            Directory.CreateDirectory(Path.Combine(dir, "Plain"));
+            TestFiles.Write(dir, "Plain/Sub/Deep.mbox/mbox", "From a@b Mon Jan  1 10:00:00 2024\n\ndeep\n");
             return dir;
         }
 
@@ -49,7 +50,8 @@ namespace CalviNix.Tests
             Assert.Equal(AssetFolderType.kAssetFolderTypeEmail, projects.FolderType);
             Assert.Equal("Mail-" + dir + @"\Work\Projects", projects.FullFolderPath);
             Assert.Same(work, projects.ParentFolder);
-            Assert.Equal(new[] { dir, Path.Combine(dir, "Work") }, caller.Labels.Order());
+            Assert.Equal(AssetFolderType.kAssetFolderTypeEmail, Child(Child(Child(root, "Plain"), "Sub"), "Deep").FolderType);
+            Assert.Equal(new[] { dir, Path.Combine(dir, "Plain"), Path.Combine(dir, "Plain", "Sub"), Path.Combine(dir, "Work") }, caller.Labels.Order());
 
             caller.Canceled = true;
             using AppleMailArchiveStore canceled = new AppleMailArchiveStore(dir, "Mail");

@@ -23,8 +23,9 @@ namespace CalviNix.Tests
             WriteEmlx(dir, "UUID/Data/Messages/._3.emlx", "Subject: junk\n\njunk\n");
             WriteEmlx(dir, "UUID/Data/Attachments/4.emlx", "Subject: outside\n\nx\n");
             using AppleMailArchiveStore store = new AppleMailArchiveStore(dir, "Mail");
-            using AppleMailAssetFolderV2 folder = new AppleMailAssetFolderV2(0, null, dir, store, null);
+            using AppleMailAssetFolderV2 folder = new AppleMailAssetFolderV2(-1, null, dir, store, null);
 
+            folder.PrepareContent();
             folder.PrepareContent();
             Assert.Equal(2, folder.ContentCount);
 
