@@ -16,7 +16,7 @@ namespace CalviNix
             {}
 
         //C4  
-        private void Dispose1()
+        private void DisposeMembers()
         { }
 
         public override long QueryTotalAssetUnits()
@@ -93,7 +93,7 @@ namespace CalviNix
         }
 
         //C4:dtor
-        private void Dispose1()
+        private void DisposeMembers()
         {
         }
 
@@ -228,7 +228,7 @@ namespace CalviNix
             {}
 
         //C4:dtor
-        private void Dispose1()
+        private void DisposeMembers()
         {
         }
 

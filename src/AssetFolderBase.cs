@@ -45,7 +45,7 @@ namespace CalviNix
         }
 
         //C4
-        private void Dispose1()
+        private void DisposeMembers()
         {
             // The folder leaves its parent's list before its links are cleared, which stops the
             // parent from holding on to a disposed child.
@@ -100,7 +100,7 @@ namespace CalviNix
             // nothing and leaves the tree links alone.
             if ( finalizing )
             {
-                Dispose1();
+                DisposeMembers();
             }
         }
 

@@ -14,7 +14,7 @@ namespace CalviNix
         }
 
         //C4:dtor
-        private void Dispose1()
+        private void DisposeMembers()
         {
             // The result owns its asset: disposing the result disposes the asset too, so callers
             // must not keep the asset after that.

@@ -26,7 +26,7 @@ namespace CalviNix
         //C4: dtor... note: exceptions NEVER propogate out of finalize!!!
         // Sub destructor interprets Dispose
         //======================================
-        private void Dispose1()
+        private void DisposeMembers()
         {
             // Disposing the root folder goes down through the whole folder tree.
             if ( _storeRootAssetFolder != null )
@@ -70,7 +70,7 @@ namespace CalviNix
         {
             if ( finalizing )
             {
-                Dispose1();
+                DisposeMembers();
             }
         }
 
@@ -142,7 +142,7 @@ namespace CalviNix
         }
 
         //C4:dtor
-        private void Dispose1()
+        private void DisposeMembers()
         {
         }
 

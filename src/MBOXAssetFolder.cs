@@ -91,11 +91,11 @@ namespace CalviNix
         //============================================================
         public override void ResetQuery()
         {
-            Dispose1(); // the next QueryAsset opens the file again
+            DisposeMembers(); // the next QueryAsset opens the file again
         }
 
         //C4:dtor
-        private unsafe void Dispose1()
+        private unsafe void DisposeMembers()
         {
             if ( _mboxFileOpened )
                 std.NativeFileStream.Close(_mboxFileStreamP);
@@ -121,7 +121,7 @@ namespace CalviNix
             {
                 try
                 {
-                    Dispose1();
+                    DisposeMembers();
                 }
                 finally
                 {
@@ -204,7 +204,7 @@ namespace CalviNix
         }
 
         //C4:dtor
-        private unsafe void Dispose1()
+        private unsafe void DisposeMembers()
         {
             // dropped without a release: this class took no reference on them
             _mapiFolderP    = null;
@@ -244,7 +244,7 @@ namespace CalviNix
             {
                 try
                 {
-                    Dispose1();
+                    DisposeMembers();
                 }
                 finally
                 {
@@ -274,7 +274,7 @@ namespace CalviNix
 
 
         //C4:dtor
-        private void Dispose1()
+        private void DisposeMembers()
         { }
 
         //======================================
