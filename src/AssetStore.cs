@@ -95,7 +95,7 @@ namespace CalviNix
         protected void PopulateMailFolders(
             string                  folderDiskPath,
             AppleMailArchiveAssetFolder parentFolderArg,
-            IProgressPresenter      progressPresente,
+            IProgressPresenter      progressPresenter,
             ICancelable             cancelable)
         {
             string        encounteredFolderDiskPath;
@@ -104,7 +104,7 @@ namespace CalviNix
             {
                 // The whole walk is wrapped in an empty catch, so an unreadable directory quietly
                 // ends that branch and the folders found so far are kept.
-                progressPresente.CurrentProgressLabel = folderDiskPath;
+                progressPresenter.CurrentProgressLabel = folderDiskPath;
                 foreach ( String subDir in new List<string>(Directory.EnumerateDirectories(folderDiskPath)) )
                 {
                     // Cancellation is checked once per subdirectory, so a cancel leaves behind a
@@ -121,7 +121,7 @@ namespace CalviNix
                         // presumed to be archived small mailbox if there is an unarchived folder of the same name .. pass that down
                         encounteredFolderDiskPath = Path.GetDirectoryName(subDir) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(subDir);
                         if ( Directory.Exists(encounteredFolderDiskPath) )
-                            PopulateMailFolders(encounteredFolderDiskPath, dirFolder, progressPresente, cancelable);
+                            PopulateMailFolders(encounteredFolderDiskPath, dirFolder, progressPresenter, cancelable);
                     }
                     else if ( Directory.Exists(subDir + ".mbox") )
                     {
@@ -132,7 +132,7 @@ namespace CalviNix
                         // The new folder adds itself to parentFolderArg from its constructor; mailboxes
                         // deeper down go under it.
                         AppleMailArchiveAssetFolder assetFolderStore = new AppleMailArchiveAssetFolder(subDir, null, this, parentFolderArg);
-                        PopulateMailFolders(subDir, assetFolderStore, progressPresente, cancelable);
+                        PopulateMailFolders(subDir, assetFolderStore, progressPresenter, cancelable);
                     }
                 }
             }
