@@ -20,9 +20,9 @@ namespace CalviNix
         public MBOXAssetFolder(string folderDiskPath, string folderNameOverride, IAssetStore ownerStore, AssetFolderBase parentFolder):
             base(-1, folderNameOverride, folderDiskPath, ownerStore, parentFolder)
         {
-            // mustDispose is set to true on every normal path, so base.Dispose runs only if an
+            // constructed is set to true on every normal path, so base.Dispose runs only if an
             // exception escapes; this releases the tree link the base constructor added.
-            Boolean mustDispose = false;
+            Boolean constructed = false;
             try
             {
                 _mboxFileOpened = false;
@@ -31,16 +31,16 @@ namespace CalviNix
                 // of the email type.
                 if ( !System.IO.File.Exists(folderDiskPath) )
                 {
-                    mustDispose = true;
+                    constructed = true;
                     return;
                 }
 
                 _folderType     = AssetFolderType.kAssetFolderTypeEmail;
-                mustDispose     = true;
+                constructed     = true;
             }
             finally
             {
-                if ( !mustDispose )
+                if ( !constructed )
                     base.Dispose(true);
             }
         }
@@ -142,7 +142,7 @@ namespace CalviNix
         public AppleMailArchiveAssetFolder(string folderDiskPath, string folderNameOverride, IAssetStore ownerStore, AssetFolderBase parentFolder):
             base(folderDiskPath, folderNameOverride, ownerStore, parentFolder)
         {
-            Boolean mustDispose = false;
+            Boolean constructed = false;
             try
             {
                 // An Apple Mail ".mbox" entry is a directory, and the messages are kept in a file
@@ -151,16 +151,16 @@ namespace CalviNix
                 _mboxFilePath       = mboxFilePath;
                 if ( !System.IO.File.Exists(mboxFilePath) )
                 {
-                    mustDispose = true;
+                    constructed = true;
                     return;
                 }
 
                 _folderType     = AssetFolderType.kAssetFolderTypeEmail;
-                mustDispose     = true;
+                constructed     = true;
             }
             finally
             {
-                if ( !mustDispose )
+                if ( !constructed )
                     base.Dispose(true);
             }
         }
@@ -185,7 +185,7 @@ namespace CalviNix
             {
                 // Same guard as in MBOXAssetFolder: the base folder is disposed only if the
                 // constructor throws.
-                Boolean mustDispose = false;
+                Boolean constructed = false;
                 try
                 {
                     _folderType     = folderType;
@@ -193,11 +193,11 @@ namespace CalviNix
                     // on them.
                     _mapiFolderP    = mapiFolder;
                     _mapiSessionP   = mapiSession;
-                    mustDispose     = true;
+                    constructed     = true;
                 }
                 finally
                 {
-                    if ( !mustDispose )
+                    if ( !constructed )
                         base.Dispose(true);
                 }
             }
