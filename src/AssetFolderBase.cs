@@ -61,8 +61,8 @@ namespace CalviNix
             {
                 // This loops over a copy from GetSubFolders, because each child's Dispose removes
                 // it from _subFolders while the loop is still running.
-                foreach ( AssetFolderBase _subFolder in GetSubFolders() )
-                    _subFolder?.Dispose();
+                foreach ( AssetFolderBase subFolder in GetSubFolders() )
+                    subFolder?.Dispose();
                 _subFolders.Clear();
                 _subFolders = null;
             }

@@ -131,8 +131,8 @@ namespace CalviNix
                     {
                         // The new folder adds itself to parentFolderArg from its constructor; mailboxes
                         // deeper down go under it.
-                        AppleMailArchiveAssetFolder assetFolderStore = new AppleMailArchiveAssetFolder(subDir, null, this, parentFolderArg);
-                        PopulateMailFolders(subDir, assetFolderStore, progressPresenter, cancelable);
+                        AppleMailArchiveAssetFolder plainFolder = new AppleMailArchiveAssetFolder(subDir, null, this, parentFolderArg);
+                        PopulateMailFolders(subDir, plainFolder, progressPresenter, cancelable);
                     }
                 }
             }
