@@ -108,10 +108,7 @@ namespace CalviNix
             // The two enumerators keep the position between calls, so each call returns the next
             // message; ResetQuery starts over from the beginning.
             if ( _messageFolderEnumerator == null )
-            {
-                List<String>.Enumerator enumerator = _messageFolderPaths.GetEnumerator();
-                _messageFolderEnumerator = enumerator;
-            }
+                _messageFolderEnumerator = _messageFolderPaths.GetEnumerator();
             while ( true )
             {
                 // A null enumerator means the current Messages folder has been used up, so the

@@ -162,8 +162,7 @@ namespace CalviNix
 
             // The result comes from the cancel flag as read after the walk, not from whether the
             // walk finished.
-            OperationResultCode code = cancelable.Cancel() ? OperationResultCode.Canceled : OperationResultCode.Completed;
-            return code;
+            return cancelable.Cancel() ? OperationResultCode.Canceled : OperationResultCode.Completed;
         }
 
         //============================================================
