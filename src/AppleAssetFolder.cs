@@ -59,7 +59,7 @@ namespace CalviNix
         }
     }
 
-    //************************************************e
+    //************************************************
     partial class AppleMailAssetFolderV1 : AppleAssetFolder
     {
         /// <summary>

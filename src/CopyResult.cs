@@ -15,7 +15,7 @@ namespace CalviNix
         public Int32 SuccessAssetCount;
         public Int32 FailAssetCount;
 
-        ///<C4:ctor>
+        //C4:ctor
         public CopyResult(Int32 successCount, Int32 failCount, OperationResultCode code)
         {
             SuccessAssetCount = successCount;
